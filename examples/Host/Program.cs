@@ -24,6 +24,49 @@ namespace Host
             }
         }
 
+        /// <summary>
+        /// Check-in answers: save, delete, the working folder as destination, publish when visualization is enabled.
+        /// </summary>
+        private class CheckInAnswers : DataProviderAdaptor, ICheckInDataProvider
+        {
+            public bool Keep { get; set; }
+            public bool Delete { get; set; }
+            public string Comment { get; set; }
+
+            public bool CanSaveFile(IFile file)
+            {
+                return true;
+            }
+
+            public bool CanDeleteOriginal()
+            {
+                return true;
+            }
+
+            public bool CanDeleteAll(IFile root)
+            {
+                return true;
+            }
+
+            public string DestinationPath
+            {
+                get
+                {
+                    return Session.DataController.WorkingFolder;
+                }
+            }
+
+            public CheckInOptions GetOptions(string checkOutComment, bool isVisualizationEnabled)
+            {
+                CheckInOptions options = SystemOptions.CheckInOptions;
+                options.Comment = Comment ?? checkOutComment;
+                options.KeepCheckOut = Keep;
+                options.CloseAndDeleteWorkingCopy = Delete;
+                options.PublishOption = isVisualizationEnabled ? CheckInOptions.PublishOptions.Yes : CheckInOptions.PublishOptions.No;
+                return options;
+            }
+        }
+
         public static int Main(string[] args)
         {
             if (args.Length != 1)
@@ -31,7 +74,9 @@ namespace Host
                 Console.Error.WriteLine("usage: Host WORKING_FOLDER");
                 return 2;
             }
+            Stubs.CadApplication application = new Stubs.CadApplication();
             Session.DataController = new Stubs.Vault(args[0]);
+            Session.AppConnector = application;
             SystemOptions.IsConsoleApp = true;
             SystemOptions.SupportReferenceEdit = true;
             IHandler handler = new ConsoleHandler();
@@ -46,20 +91,54 @@ namespace Host
                 {
                     continue;
                 }
-                switch (words[0])
+                string rest = words.Length > 1 ? words[1] : null;
+                try
                 {
-                    case "login":
-                        Print(Entry.Login(null, handler));
-                        break;
-                    case "logout":
-                        Print(Entry.Logout(handler));
-                        break;
-                    default:
-                        Console.WriteLine("unknown command: " + words[0]);
-                        break;
+                    switch (words[0])
+                    {
+                        case "open":
+                            application.OpenFile(rest);
+                            break;
+                        case "edit":
+                            application.Edit(rest);
+                            break;
+                        case "login":
+                            Print(Entry.Login(null, handler));
+                            break;
+                        case "logout":
+                            Print(Entry.Logout(handler));
+                            break;
+                        case "checkin":
+                            Print(new CheckIn { DataProvider = CheckInAnswersFrom(rest), MessageHandler = handler }.Execute(null));
+                            break;
+                        default:
+                            Console.WriteLine("unknown command: " + words[0]);
+                            break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("error: " + ex.Message);
                 }
             }
             return 0;
+        }
+
+        /// <summary>
+        /// Reads "[keep] [delete] [COMMENT]".
+        /// </summary>
+        private static CheckInAnswers CheckInAnswersFrom(string text)
+        {
+            CheckInAnswers answers = new CheckInAnswers();
+            string[] words = (text ?? string.Empty).Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            int i = 0;
+            for (; i < words.Length && (words[i] == "keep" || words[i] == "delete"); i++)
+            {
+                answers.Keep |= words[i] == "keep";
+                answers.Delete |= words[i] == "delete";
+            }
+            answers.Comment = i < words.Length ? string.Join(" ", words, i, words.Length - i) : null;
+            return answers;
         }
 
         private static void Print(Result result)
