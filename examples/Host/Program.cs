@@ -108,6 +108,12 @@ namespace Host
                         case "logout":
                             Print(Entry.Logout(handler));
                             break;
+                        case "checkout":
+                            Print(new CheckOut { MessageHandler = handler }.Execute(null));
+                            break;
+                        case "undocheckout":
+                            Print(new UndoCheckOut { MessageHandler = handler }.Execute(null));
+                            break;
                         case "checkin":
                             Print(new CheckIn { DataProvider = CheckInAnswersFrom(rest), MessageHandler = handler }.Execute(null));
                             break;
