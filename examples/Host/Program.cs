@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.DataManagement.Addin.Framework.Currency;
 using Autodesk.DataManagement.Addin.Framework.Currency.Messaging;
 using Autodesk.DataManagement.Addin.Framework.Services.Messaging;
@@ -67,6 +69,72 @@ namespace Host
             }
         }
 
+        /// <summary>
+        /// Download answers: the file with its latest version; overwrite questions answered by "overwrite".
+        /// </summary>
+        private class DownloadAnswers : DataProviderAdaptor, IDownloadDataProvider
+        {
+            private readonly Lazy<Tuple<IList<IFile>, IList<IRemoteFileVersion>>> _fileList;
+            private readonly bool _overwrite;
+
+            public DownloadAnswers(string text)
+            {
+                string[] words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                _overwrite = words.Contains("overwrite");
+                Options = new DownloadOptions
+                {
+                    Action = words.Contains("checkoutall") ? DownloadOptions.Actions.CheckOutAll
+                        : words.Contains("checkout") ? DownloadOptions.Actions.CheckOut : DownloadOptions.Actions.ReadOnly
+                };
+                _fileList = new Lazy<Tuple<IList<IFile>, IList<IRemoteFileVersion>>>(() =>
+                {
+                    IFile file = new Autodesk.DataManagement.Addin.Framework.Services.File(words[0]);
+                    IRemoteFileVersion latest = Session.DataController.GetFileStatus(file).RemoteFile;
+                    if (latest == null)
+                    {
+                        Console.WriteLine(words[0] + " is not in the vault.");
+                        return null;
+                    }
+                    return Tuple.Create<IList<IFile>, IList<IRemoteFileVersion>>(new[] { file }, new[] { latest });
+                });
+            }
+
+            public Tuple<IList<IFile>, IList<IRemoteFileVersion>> FileList
+            {
+                get
+                {
+                    return _fileList.Value;
+                }
+            }
+
+            public DownloadOptions Options { get; private set; }
+
+            public bool CanOverwriteOlderFiles(IFile file)
+            {
+                return _overwrite;
+            }
+
+            public bool CanOverwriteNewerFiles(IFile file)
+            {
+                return _overwrite;
+            }
+
+            public bool CanOverwriteUnsavedFiles(IFile file)
+            {
+                return _overwrite;
+            }
+
+            public bool CanOverwriteCheckedOutFiles(IFile file)
+            {
+                return _overwrite;
+            }
+
+            public bool CanDownloadFromRemoteServer(IFile file)
+            {
+                return true;
+            }
+        }
+
         public static int Main(string[] args)
         {
             if (args.Length != 1)
@@ -113,6 +181,9 @@ namespace Host
                             break;
                         case "undocheckout":
                             Print(new UndoCheckOut { MessageHandler = handler }.Execute(null));
+                            break;
+                        case "download":
+                            Print(new Download { DataProvider = new DownloadAnswers(rest), MessageHandler = handler }.Execute(null));
                             break;
                         case "checkin":
                             Print(new CheckIn { DataProvider = CheckInAnswersFrom(rest), MessageHandler = handler }.Execute(null));
