@@ -31,9 +31,24 @@ namespace Host
         /// </summary>
         private class CheckInAnswers : DataProviderAdaptor, ICheckInDataProvider
         {
-            public bool Keep { get; set; }
-            public bool Delete { get; set; }
-            public string Comment { get; set; }
+            private readonly bool _keep;
+            private readonly bool _delete;
+            private readonly string _comment;
+
+            /// <summary>
+            /// Reads "[keep] [delete] [COMMENT]".
+            /// </summary>
+            public CheckInAnswers(string text)
+            {
+                string[] words = (text ?? string.Empty).Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                int i = 0;
+                for (; i < words.Length && (words[i] == "keep" || words[i] == "delete"); i++)
+                {
+                    _keep |= words[i] == "keep";
+                    _delete |= words[i] == "delete";
+                }
+                _comment = i < words.Length ? string.Join(" ", words, i, words.Length - i) : null;
+            }
 
             public bool CanSaveFile(IFile file)
             {
@@ -61,9 +76,9 @@ namespace Host
             public CheckInOptions GetOptions(string checkOutComment, bool isVisualizationEnabled)
             {
                 CheckInOptions options = SystemOptions.CheckInOptions;
-                options.Comment = Comment ?? checkOutComment;
-                options.KeepCheckOut = Keep;
-                options.CloseAndDeleteWorkingCopy = Delete;
+                options.Comment = _comment ?? checkOutComment;
+                options.KeepCheckOut = _keep;
+                options.CloseAndDeleteWorkingCopy = _delete;
                 options.PublishOption = isVisualizationEnabled ? CheckInOptions.PublishOptions.Yes : CheckInOptions.PublishOptions.No;
                 return options;
             }
@@ -186,7 +201,7 @@ namespace Host
                             Print(new Download { DataProvider = new DownloadAnswers(rest), MessageHandler = handler }.Execute(null));
                             break;
                         case "checkin":
-                            Print(new CheckIn { DataProvider = CheckInAnswersFrom(rest), MessageHandler = handler }.Execute(null));
+                            Print(new CheckIn { DataProvider = new CheckInAnswers(rest), MessageHandler = handler }.Execute(null));
                             break;
                         default:
                             Console.WriteLine("unknown command: " + words[0]);
@@ -199,23 +214,6 @@ namespace Host
                 }
             }
             return 0;
-        }
-
-        /// <summary>
-        /// Reads "[keep] [delete] [COMMENT]".
-        /// </summary>
-        private static CheckInAnswers CheckInAnswersFrom(string text)
-        {
-            CheckInAnswers answers = new CheckInAnswers();
-            string[] words = (text ?? string.Empty).Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            int i = 0;
-            for (; i < words.Length && (words[i] == "keep" || words[i] == "delete"); i++)
-            {
-                answers.Keep |= words[i] == "keep";
-                answers.Delete |= words[i] == "delete";
-            }
-            answers.Comment = i < words.Length ? string.Join(" ", words, i, words.Length - i) : null;
-            return answers;
         }
 
         private static void Print(Result result)
