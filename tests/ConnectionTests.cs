@@ -33,6 +33,13 @@ namespace Autodesk.DataManagement.Addin.Tests
         }
 
         [Fact]
+        public void LoginWithoutAConnectParamSucceedsWithoutConnecting()
+        {
+            Assert.Equal(ExitCode.Success, Entry.Login(new LoginDataProvider(null), this).ExitCode);
+            Assert.False(Vault.IsConnected);
+        }
+
+        [Fact]
         public void LogoutDisconnectsOnceThenAnswersUnnecessary()
         {
             Entry.Login(null, this);
