@@ -20,7 +20,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
             _appConnector = appConnector;
             _dataProvider = dataProvider;
             _messageLog = msgLog;
-            _messagehandler = msgHandler;
+            _messageHandler = msgHandler;
 
             _host = new CheckInData(host, _appConnector, true);
             IList<IFile> toplevelChildrenFiles = _appConnector.GetDirectChildren(host);
@@ -32,7 +32,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
                 }
             }
 
-            PopulateSatus();
+            PopulateStatus();
         }
 
         #endregion constructor
@@ -110,7 +110,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
         {
             _options = options ?? new CheckInOptions();
             ComputeDestination();
-            PopulateSatus(true);
+            PopulateStatus(true);
             if (_options.CloseAndDeleteWorkingCopy)
             {
                 _options.CloseAndDeleteWorkingCopy = ValidateCloseAndDelete();
@@ -322,7 +322,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
                 }
                 else
                 {
-                    _messagehandler.Output(new Warning(Resource.WarnCheckInDeleteInUseOther));
+                    _messageHandler.Output(new Warning(Resource.WarnCheckInDeleteInUseOther));
                     return false;
                 }
                 return true;
@@ -370,7 +370,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
             }
         }
 
-        private void PopulateSatus(bool destination = false)
+        private void PopulateStatus(bool destination = false)
         {
             List<IFile> filesToCheck = new List<IFile>();
             filesToCheck.Add((destination ? _host.Destination : _host.Source));
@@ -589,7 +589,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
         IAppConnector _appConnector;
         ICheckInDataProvider _dataProvider;
         ILog _messageLog;
-        IHandler _messagehandler;
+        IHandler _messageHandler;
 
         CheckInData _host;
         IList<string> _childrenRefIds;
