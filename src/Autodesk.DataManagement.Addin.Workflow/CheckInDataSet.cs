@@ -344,7 +344,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
             {
                 ProgressControl progressInfo = (e.Argument as Tuple<ProgressControl, object>).Item1;
                 progressInfo.StartPercent = 0;
-                progressInfo.EndPrecent = 40;
+                progressInfo.EndPercent = 40;
                 if (!Relocate(progressInfo))
                 {
                     e.Result = new Framework.Currency.Result(ExitCode.COMMANDFAILURE);
@@ -355,8 +355,8 @@ namespace Autodesk.DataManagement.Addin.Workflow
                     e.Result = new Framework.Currency.Result(ExitCode.COMMANDFAILURE);
                     return;
                 }
-                progressInfo.StartPercent = progressInfo.EndPrecent;
-                progressInfo.EndPrecent = 100;
+                progressInfo.StartPercent = progressInfo.EndPercent;
+                progressInfo.EndPercent = 100;
                 if (!CheckIn(progressInfo))
                 {
                     e.Result = new Framework.Currency.Result(ExitCode.COMMANDFAILURE);

@@ -15,7 +15,7 @@ namespace Autodesk.DataManagement.Addin.Framework.Utilities
 
         public int TotalSteps { get; set; }
         public int StartPercent { get; set; }
-        public int EndPrecent { get; set; }
+        public int EndPercent { get; set; }
 
         /// <summary>
         /// Percent done of the current step range.
@@ -40,14 +40,14 @@ namespace Autodesk.DataManagement.Addin.Framework.Utilities
         public bool Step(string title, string text1, string text2, string text3)
         {
             _step++;
-            Percent = StartPercent + (EndPrecent - StartPercent) * Math.Min(_step, TotalSteps) / Math.Max(TotalSteps, 1);
+            Percent = StartPercent + (EndPercent - StartPercent) * Math.Min(_step, TotalSteps) / Math.Max(TotalSteps, 1);
             return true;
         }
 
         public void StepToEnd()
         {
             _step = TotalSteps;
-            Percent = EndPrecent;
+            Percent = EndPercent;
         }
     }
 
