@@ -36,7 +36,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
 
         private Result AutoLogin()
         {
-            if (!DataController.IsConnected && VdfExtension.Preferenes.IsAutoLogin(SystemOptions.Preferences))
+            if (!DataController.IsConnected && VdfExtension.Preferences.IsAutoLogin(SystemOptions.Preferences))
             {
                 Param.DataProvider = new LoginDataProvider(new ConnectParam { IsAuto = true });
                 Login login = new Login();

@@ -56,12 +56,12 @@ namespace Autodesk.DataManagement.Addin.Framework.Configuration
 
     public static class VdfExtension
     {
-        public static class Preferenes
+        public static class Preferences
         {
             /// <summary>
             /// Whether the add-in logs in by itself at start; false when absent.
             /// </summary>
-            public static bool IsAutoLogin(Preferences preferences)
+            public static bool IsAutoLogin(Configuration.Preferences preferences)
             {
                 bool value;
                 return bool.TryParse(preferences["AutoLogin"], out value) && value;
