@@ -53,7 +53,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
         {
             get
             {
-                return Destination != null && !(Destination).Equals(Source);
+                return Destination != null && !Destination.Equals(Source);
             }
         }
 

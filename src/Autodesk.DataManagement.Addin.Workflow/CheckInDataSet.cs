@@ -120,21 +120,20 @@ namespace Autodesk.DataManagement.Addin.Workflow
         /// <returns>false if not all move valid</returns>
         public bool Relocate(ProgressControl progressInfo)
         {
-            bool fail = true;
             {
                 bool invalid = false;
                 string reason = null;
                 if (_host.IsParticipating && !_host.ValidateDestination(out reason))
                 {
                     _messageLog.Add(_host.Source, new LocalError(reason));
-                    invalid |= fail;
+                    invalid = true;
                 }
                 foreach (CheckInData child in _children)
                 {
                     if (child.IsParticipating && !child.ValidateDestination(out reason))
                     {
                         _messageLog.Add(child.Source, new LocalError(reason));
-                        invalid |= fail;
+                        invalid = true;
                     }
                 }
                 if (invalid)
@@ -373,8 +372,8 @@ namespace Autodesk.DataManagement.Addin.Workflow
         private void PopulateStatus(bool destination = false)
         {
             List<IFile> filesToCheck = new List<IFile>();
-            filesToCheck.Add((destination ? _host.Destination : _host.Source));
-            _children.ForEach(data => { filesToCheck.Add((destination ? data.Destination : data.Source)); });
+            filesToCheck.Add(destination ? _host.Destination : _host.Source);
+            _children.ForEach(data => { filesToCheck.Add(destination ? data.Destination : data.Source); });
             IList<IFileStatus> remoteStatusList = _dataController.GetFileStatus(filesToCheck, true, null);
 
             for (int i = 0; i < remoteStatusList.Count; i++)
@@ -482,7 +481,6 @@ namespace Autodesk.DataManagement.Addin.Workflow
 
         private bool ValidateCloseAndDelete(CheckInData file, ref bool confirmDeleteOriginal, ref bool confirmDeleteChildren)
         {
-            bool addConfirmNeeded = true;
             if (file.SourceStatus.CanParticipateCheckIn)
             {
                 if (!file.IsParticipating)
@@ -491,12 +489,12 @@ namespace Autodesk.DataManagement.Addin.Workflow
                 }
                 if (file.RelocationRequired)
                 {
-                    confirmDeleteOriginal |= addConfirmNeeded;
+                    confirmDeleteOriginal = true;
                 }
             }
             else
             {
-                confirmDeleteChildren |= addConfirmNeeded;
+                confirmDeleteChildren = true;
             }
             return true;
         }

@@ -97,7 +97,7 @@ namespace Autodesk.DataManagement.Addin.Workflow {
 		}
 
 	    private DownloadParam CreateParam(IFile file, IRemoteFileVersion requestedFile) {
-			var provider  = (DataProvider as IDownloadDataProvider);
+			var provider  = DataProvider as IDownloadDataProvider;
 			bool isCheckOut;
 			if (provider.Options.Action == DownloadOptions.Actions.CheckOut) {
 				isCheckOut = provider.FileList.Item1.Where(p=> p.Equals(file)).Count() > 0;

@@ -19,7 +19,7 @@ namespace Autodesk.DataManagement.Addin.Workflow {
         }
 
         protected override Result Run() {
-		    var loginProviderParam = (DataProvider as LoginDataProvider);
+		    var loginProviderParam = DataProvider as LoginDataProvider;
 		    if (loginProviderParam != null && loginProviderParam.ConnectParam != null && loginProviderParam.ConnectParam.IsAuto
 			    && !SystemOptions.IsConsoleApp && !Framework.Utilities.Application.HasMainWindow)
 				    Interactive					  = false;
