@@ -219,7 +219,7 @@ namespace Autodesk.DataManagement.Addin.Workflow {
 		int count = filesToBeDownloaded.Count;
 		var indicesOfFilesToBeOverwritten = Enumerable.Repeat(true, count).ToList();
 		var indicesOfModifiedFiles				= new List<int>();
-		var indicesOfLocalJuniorFiles			= new List<int>();
+		var indicesOfCheckedOutFiles			= new List<int>();
 		var indicesOfUnsavedFilesToOverwrite	= new List<int>();
 		var indicesOfFilesInaccessibleInCloud	= new List<int>();
 
@@ -243,7 +243,7 @@ namespace Autodesk.DataManagement.Addin.Workflow {
 					if (status.IsLocalModified) {
 						indicesOfModifiedFiles.Add(i);
 					} else if (status.CanParticipateUndoCheckOut) {
-						indicesOfLocalJuniorFiles.Add(i);
+						indicesOfCheckedOutFiles.Add(i);
 					} else if (AppConnector != null && !AppConnector.IsFileSaved(file)) {
 						indicesOfUnsavedFilesToOverwrite.Add(i);
 					}
@@ -256,7 +256,7 @@ namespace Autodesk.DataManagement.Addin.Workflow {
 					DataProvider as IDownloadDataProvider;
 				var overwritePredicatePairs   =
 					new Dictionary<List<int>, Func<IFile, bool>> {
-						{ indicesOfLocalJuniorFiles,
+						{ indicesOfCheckedOutFiles,
 						provider.CanOverwriteCheckedOutFiles },
 						{ indicesOfModifiedFiles,
 						provider.CanOverwriteNewerFiles },
