@@ -19,8 +19,8 @@ namespace Autodesk.DataManagement.Addin.Workflow {
         }
 
         protected override Result Run() {
-		    var loginProviderParam = DataProvider as LoginDataProvider;
-		    if (loginProviderParam != null && loginProviderParam.ConnectParam != null && loginProviderParam.ConnectParam.IsAuto
+		    var loginDataProvider = DataProvider as LoginDataProvider;
+		    if (loginDataProvider != null && loginDataProvider.ConnectParam != null && loginDataProvider.ConnectParam.IsAuto
 			    && !SystemOptions.IsConsoleApp && !Framework.Utilities.Application.HasMainWindow)
 				    Interactive					  = false;
 
