@@ -149,7 +149,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
             progressInfo.TotalSteps = _children.Count + 1;
             if (!progressInfo.Step(Resource.CkInProgressTitle, Resource.CkInProgressRelocate, _host.Source.FullPathName, string.Empty))
             {
-                return new Framework.Currency.Result(ExitCode.SUCCESS);
+                return new Result(ExitCode.SUCCESS);
             }
 
             if (!Directory.Exists(_destinationRoot))
@@ -165,7 +165,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
             {
                 if (!progressInfo.Step(Resource.CkInProgressTitle, Resource.CkInProgressRelocate, child.Source.FullPathName, string.Empty))
                 {
-                    return new Framework.Currency.Result(ExitCode.SUCCESS);
+                    return new Result(ExitCode.SUCCESS);
                 }
                 if (child.IsParticipating)
                 {
@@ -195,7 +195,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
             {
                 if (!progressInfo.Step(Resource.CkInProgressTitle, Resource.CkInProgressUpload, child.Destination.FullPathName, string.Empty))
                 {
-                    return new Framework.Currency.Result(ExitCode.SUCCESS);
+                    return new Result(ExitCode.SUCCESS);
                 }
 
                 if (!child.IsParticipating || child.IsBlocked)
@@ -232,7 +232,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
             {
                 if (!progressInfo.Step(Resource.CkInProgressTitle, Resource.CkInProgressPublish, _host.Destination.FullPathName, string.Empty))
                 {
-                    return new Framework.Currency.Result(ExitCode.SUCCESS);
+                    return new Result(ExitCode.SUCCESS);
                 }
                 Visualization visFile = null;
                 if (_dataController.IsVisualizationEnabled && _options.RequireVisualization(true))
@@ -260,7 +260,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
                 {
                     if (!progressInfo.Step(Resource.CkInProgressTitle, Resource.CkInProgressUpload, _host.Destination.FullPathName, string.Empty))
                     {
-                        return new Framework.Currency.Result(ExitCode.SUCCESS);
+                        return new Result(ExitCode.SUCCESS);
                     }
 
                     IFile file = _host.Destination;
@@ -331,10 +331,10 @@ namespace Autodesk.DataManagement.Addin.Workflow
         #endregion
         
         #region Helper Functions
-        public Framework.Currency.Result PerformCheckIn()
+        public Result PerformCheckIn()
         {
             ProgressControl progressInfo = new ProgressControl();
-            return progressInfo.Start(Resource.CkInProgressTitle, DoWork) as Framework.Currency.Result;
+            return progressInfo.Start(Resource.CkInProgressTitle, DoWork) as Result;
         }
 
         private void DoWork(object sender, DoWorkEventArgs e)
@@ -346,26 +346,26 @@ namespace Autodesk.DataManagement.Addin.Workflow
                 progressInfo.EndPercent = 40;
                 if (!Relocate(progressInfo))
                 {
-                    e.Result = new Framework.Currency.Result(ExitCode.COMMANDFAILURE);
+                    e.Result = new Result(ExitCode.COMMANDFAILURE);
                     return;
                 }
                 if (!Repath(progressInfo))
                 {
-                    e.Result = new Framework.Currency.Result(ExitCode.COMMANDFAILURE);
+                    e.Result = new Result(ExitCode.COMMANDFAILURE);
                     return;
                 }
                 progressInfo.StartPercent = progressInfo.EndPercent;
                 progressInfo.EndPercent = 100;
                 if (!CheckIn(progressInfo))
                 {
-                    e.Result = new Framework.Currency.Result(ExitCode.COMMANDFAILURE);
+                    e.Result = new Result(ExitCode.COMMANDFAILURE);
                     return;
                 }
-                e.Result = new Framework.Currency.Result(true);
+                e.Result = new Result(true);
             }
             catch (Exception ex)
             {
-                e.Result = new Framework.Currency.Result(ex);
+                e.Result = new Result(ex);
             }
         }
 

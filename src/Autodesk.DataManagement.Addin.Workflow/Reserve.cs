@@ -9,7 +9,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
 {
     public abstract class Reserve : Framework.Currency.Workflow
     {
-        protected abstract Framework.Currency.Result InvokeController(IFile file);
+        protected abstract Result InvokeController(IFile file);
         protected abstract bool CanParticipate(IFileStatus status);
 
         protected override Result Run ()
@@ -51,7 +51,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
 
     public class CheckOut : Reserve
     {
-        protected override Framework.Currency.Result InvokeController(Framework.Currency.IFile file)
+        protected override Result InvokeController(IFile file)
         {
             return DataController.CheckOut(file);
         }
@@ -64,7 +64,7 @@ namespace Autodesk.DataManagement.Addin.Workflow
 
     public class UndoCheckOut : Reserve
     {
-        protected override Framework.Currency.Result InvokeController(Framework.Currency.IFile file)
+        protected override Result InvokeController(IFile file)
         {
             return DataController.UndoCheckOut(file);
         }
